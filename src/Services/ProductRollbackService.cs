@@ -70,11 +70,7 @@ namespace TorveVia.Toolkit.Services
             if (productFolder == null)
                 return string.Empty;
 
-            var packageRootFolder = productFolder.Parent;
-            if (packageRootFolder == null)
-                return string.Empty;
-
-            return Path.Combine(packageRootFolder.FullName, previousVersion);
+            return Path.Combine(productFolder.FullName, previousVersion);
         }
 
         private static void BackupCurrentInstalledFiles(InstalledProductRecord record)

@@ -1,0 +1,7 @@
+namespace TorveVia.Toolkit.Models;
+
+public enum ProductTier
+{
+    Free,
+    Paid
+}

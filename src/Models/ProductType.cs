@@ -1,0 +1,8 @@
+namespace TorveVia.Toolkit.Models;
+
+public enum ProductType
+{
+    Indicator,
+    Strategy,
+    AddOn
+}

@@ -1,0 +1,6 @@
+namespace TorveVia.Toolkit.Models;
+
+public enum ReleaseChannel
+{
+    Stable
+}
