@@ -38,12 +38,13 @@ public sealed class ToolkitLogger
 
     private void Write(string level, string message)
     {
-        var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{level}] {message}{Environment.NewLine}";
+        var now = DateTime.Now;
+        var line = $"{now:yyyy-MM-dd HH:mm:ss} [{level}] {message}{Environment.NewLine}";
 
         lock (WriteLock)
         {
             Directory.CreateDirectory(logFolder);
-            File.AppendAllText(Path.Combine(logFolder, $"Toolkit_{DateTime.Now:yyyyMMdd}.log"), line);
+            File.AppendAllText(Path.Combine(logFolder, $"Toolkit_{now:yyyyMMdd}.log"), line);
         }
     }
 }
