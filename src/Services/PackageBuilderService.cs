@@ -89,6 +89,11 @@ public sealed class PackageBuilderService
                     filesFolder,
                     fileName);
 
+            if (File.Exists(destinationFile))
+            {
+                throw new InvalidOperationException($"Two source files are named {fileName}.");
+            }
+
             File.Copy(
                 sourceFile,
                 destinationFile,
@@ -98,7 +103,14 @@ public sealed class PackageBuilderService
                 new PackageFileManifest
                 {
                     Target =
-                        PackageFileTarget.NinjaTraderIndicators,
+                        string.Equals(Path.GetExtension(fileName), ".xml", StringComparison.OrdinalIgnoreCase)
+                            ? PackageFileTarget.NinjaTraderTemplates
+                            : product.Type switch
+                            {
+                                ProductType.Strategy => PackageFileTarget.NinjaTraderStrategies,
+                                ProductType.AddOn => PackageFileTarget.NinjaTraderAddOns,
+                                _ => PackageFileTarget.NinjaTraderIndicators
+                            },
 
                     SourcePath =
                         $"files/{fileName}",

@@ -82,7 +82,7 @@ public sealed class PackageImportService
         var extractFolder =
             Path.Combine(
                 importFolder,
-                DateTime.Now.ToString("yyyyMMdd-HHmmss"));
+                $"{DateTime.Now:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}");
 
         Directory.CreateDirectory(extractFolder);
 

@@ -69,7 +69,7 @@ namespace TorveVia.Toolkit.Services
             }
 
             var productFolder = GetSafeProductFolder(product);
-            var versionFolder = Path.Combine(productFolder, product.Version);
+            var versionFolder = CombineWithinFolder(productFolder, product.Version);
             var filesFolder = Path.Combine(versionFolder, "files");
             var logsFolder = Path.Combine(versionFolder, "logs");
             var backupFolder = Path.Combine(versionFolder, "backup");
@@ -120,7 +120,7 @@ namespace TorveVia.Toolkit.Services
                 logger.Error($"Install/update failed for {product.Name}: {ex}");
                 WriteInstallFailureLog(product, logsFolder, ex);
                 CleanupFailedInstallFiles(installedFiles);
-                RestoreBackupFiles(backupFolder);
+                RestoreBackupFiles(backupFolder, installedFiles);
                 product.InstallState = ProductInstallState.Failed;
                 throw;
             }
@@ -213,7 +213,7 @@ namespace TorveVia.Toolkit.Services
             await Task.Delay(500);
 
             var productFolder = GetSafeProductFolder(new ProductManifest { Id = packageManifest.ProductId });
-            var versionFolder = Path.Combine(productFolder, packageManifest.Version);
+            var versionFolder = CombineWithinFolder(productFolder, packageManifest.Version);
             var filesFolder = Path.Combine(versionFolder, "files");
             var logsFolder = Path.Combine(versionFolder, "logs");
             var backupFolder = Path.Combine(versionFolder, "backup");
@@ -266,7 +266,7 @@ namespace TorveVia.Toolkit.Services
                     Channel = packageManifest.Channel
                 }, logsFolder, ex);
                 CleanupFailedInstallFiles(deployedFiles);
-                RestoreBackupFiles(backupFolder);
+                RestoreBackupFiles(backupFolder, deployedFiles);
                 throw;
             }
 
@@ -415,18 +415,16 @@ namespace TorveVia.Toolkit.Services
 
             Directory.CreateDirectory(backupFolder);
 
-            var relativeBackupPath = deployedFilePath.Replace(Path.GetPathRoot(deployedFilePath) ?? string.Empty, string.Empty)
-                .Replace(Path.DirectorySeparatorChar, '_')
-                .Replace(Path.AltDirectorySeparatorChar, '_');
+            var encodedOriginalPath = Uri.EscapeDataString(deployedFilePath);
 
             var timestamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
-            var backupFilePath = Path.Combine(backupFolder, $"{timestamp}-{relativeBackupPath}");
+            var backupFilePath = Path.Combine(backupFolder, $"{timestamp}-{encodedOriginalPath}");
 
             File.Copy(deployedFilePath, backupFilePath, true);
             logger.Info($"Backed up existing file -> {backupFilePath}");
         }
 
-        private void RestoreBackupFiles(string backupFolder)
+        private void RestoreBackupFiles(string backupFolder, List<string> replacedFiles)
         {
             if (string.IsNullOrWhiteSpace(backupFolder))
                 return;
@@ -434,7 +432,8 @@ namespace TorveVia.Toolkit.Services
             if (!Directory.Exists(backupFolder))
                 return;
 
-            foreach (var backupFile in Directory.GetFiles(backupFolder, "*.*", SearchOption.TopDirectoryOnly))
+            // Oldest first, so the newest backup of a file is the one left in place.
+            foreach (var backupFile in Directory.GetFiles(backupFolder, "*.*", SearchOption.TopDirectoryOnly).Order(StringComparer.Ordinal))
             {
                 try
                 {
@@ -445,9 +444,10 @@ namespace TorveVia.Toolkit.Services
                         continue;
 
                     var encodedOriginalPath = fileName.Substring(separatorIndex + 1);
-                    var originalPath = Path.Combine(
-                        Path.GetPathRoot(Environment.SystemDirectory) ?? @"C:\",
-                        encodedOriginalPath.Replace('_', Path.DirectorySeparatorChar));
+                    var originalPath = Uri.UnescapeDataString(encodedOriginalPath);
+
+                    if (!replacedFiles.Contains(originalPath))
+                        continue;
 
                     Directory.CreateDirectory(Path.GetDirectoryName(originalPath)!);
                     File.Copy(backupFile, originalPath, true);

@@ -40,6 +40,37 @@ public sealed class InstallTests : ToolkitTestBase
         Assert.False(new InstalledProductRegistryService().IsProductInstalled("bar-timer"));
     }
 
+    [Fact]
+    public async Task InstallImportedPackage_WithVersionLeavingThePackagesFolder_StopsBeforeWriting()
+    {
+        Directory.CreateDirectory(NinjaTraderRoot);
+        var packagePath = BuildPackage("bar-timer", "1.2.0", WriteSource("BarTimer.cs", "// bar timer"));
+        EditManifest(packagePath, m => m.Version = "../../Escaped");
+        var imported = new PackageImportService().ImportPackage(packagePath);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(
+            () => new ProductInstallService().InstallImportedPackageAsync(imported.Manifest, imported.ExtractedFolderPath));
+
+        Assert.False(Directory.Exists(Path.Combine(AppData, "TorveViaToolkit", "Escaped")));
+        Assert.False(File.Exists(Path.Combine(IndicatorsFolder, "BarTimer.cs")));
+    }
+
+    [Fact]
+    public async Task InstallImportedPackage_ThatFails_PutsBackTheFileItReplaced()
+    {
+        var existing = Path.Combine(IndicatorsFolder, "Bar_Timer.cs");
+        Directory.CreateDirectory(IndicatorsFolder);
+        File.WriteAllText(existing, "// installed before");
+        var packagePath = BuildPackage("bar-timer", "1.2.0", WriteSource("Bar_Timer.cs", "// bar timer"), WriteSource("Extra.cs", "// extra"));
+        EditManifest(packagePath, m => m.Files[1] = new PackageFileManifest { SourcePath = "files/Gone.cs", TargetPath = "Gone.cs", Required = false });
+        var imported = new PackageImportService().ImportPackage(packagePath);
+
+        await Assert.ThrowsAsync<FileNotFoundException>(
+            () => new ProductInstallService().InstallImportedPackageAsync(imported.Manifest, imported.ExtractedFolderPath));
+
+        Assert.Equal("// installed before", File.ReadAllText(existing));
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

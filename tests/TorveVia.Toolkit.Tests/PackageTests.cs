@@ -36,6 +36,29 @@ public sealed class PackageTests : ToolkitTestBase
     }
 
     [Fact]
+    public void BuildPackage_SendsEachFileToTheFolderOfItsKind()
+    {
+        var product = new ProductManifest { Id = "trade-copier", Name = "Trade Copier", Version = "1.0.0", Type = ProductType.Strategy };
+        var sources = new List<string> { WriteSource("TradeCopier.cs", "// strategy"), WriteSource("TradeCopier.xml", "<template />") };
+
+        var packagePath = new PackageBuilderService().BuildPackage(product, sources, Home);
+
+        var files = new PackageImportService().ImportPackage(packagePath).Manifest.Files;
+        Assert.Equal(new[] { PackageFileTarget.NinjaTraderStrategies, PackageFileTarget.NinjaTraderTemplates }, files.Select(f => f.Target));
+    }
+
+    [Fact]
+    public void BuildPackage_WithTwoSourceFilesOfTheSameName_Throws()
+    {
+        var first = WriteSource("BarTimer.cs", "// first");
+        var second = WriteSource(Path.Combine("other", "BarTimer.cs"), "// second");
+
+        var error = Assert.Throws<InvalidOperationException>(() => BuildPackage("bar-timer", "1.2.0", first, second));
+
+        Assert.Contains("BarTimer.cs", error.Message);
+    }
+
+    [Fact]
     public void ImportPackage_ReadsBackTheBuiltPackage()
     {
         var packagePath = BuildPackage("bar-timer", "1.2.0", WriteSource("BarTimer.cs", "// bar timer"));
