@@ -193,10 +193,12 @@ public partial class MainWindow : Window
         // Snap back to normal size before dragging from maximized state.
         if (WindowState == WindowState.Maximized)
         {
+            // ActualWidth still holds the maximized width until the next layout pass.
+            var restoredWidth = RestoreBounds.Width;
             WindowState = WindowState.Normal;
             // Centres the restored window horizontally under the cursor so the drag continues from
             // the point that was grabbed.
-            Left = Mouse.GetPosition(null).X - (ActualWidth / 2.0);
+            Left = Mouse.GetPosition(null).X - (restoredWidth / 2.0);
             Top = 0;
         }
 

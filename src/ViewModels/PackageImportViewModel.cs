@@ -121,9 +121,16 @@ public sealed class PackageImportViewModel : INotifyPropertyChanged
 
     private async Task ImportPackageAsync()
     {
+        if (IsImporting)
+        {
+            return;
+        }
+
+        var package = importedPackage;
+
         try
         {
-            if (importedPackage == null)
+            if (package == null)
             {
                 MessageBox.Show(
                     "Select a package before importing.",
@@ -134,25 +141,20 @@ public sealed class PackageImportViewModel : INotifyPropertyChanged
                 return;
             }
 
-            if (IsImporting)
-            {
-                return;
-            }
-
             IsImporting = true;
 
-            AppendLog($"Installing package {importedPackage.Manifest.ProductName} {importedPackage.Manifest.Version}");
+            AppendLog($"Installing package {package.Manifest.ProductName} {package.Manifest.Version}");
 
             await installService.InstallImportedPackageAsync(
-                importedPackage.Manifest,
-                importedPackage.ExtractedFolderPath);
+                package.Manifest,
+                package.ExtractedFolderPath);
 
             AppendLog("Package installed successfully.");
 
             MessageBox.Show(
                 $"Imported package:\n\n" +
-                $"{importedPackage.Manifest.ProductName}\n" +
-                $"Version {importedPackage.Manifest.Version}",
+                $"{package.Manifest.ProductName}\n" +
+                $"Version {package.Manifest.Version}",
                 "TorveVia Toolkit",
                 MessageBoxButton.OK,
                 MessageBoxImage.Information);

@@ -18,8 +18,6 @@ public partial class NinjaTraderToolsView : UserControl
             Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
             "NinjaTrader 8");
 
-        // Only this handler checks for the folder; the log, trace and replay handlers hand the
-        // path to the shell unchecked.
         if (!Directory.Exists(path))
         {
             MessageBox.Show(
@@ -45,6 +43,12 @@ public partial class NinjaTraderToolsView : UserControl
             "NinjaTrader 8",
             "log");
 
+        if (!Directory.Exists(path))
+        {
+            MessageBox.Show("NinjaTrader 8 log folder was not found.", "TorveVia Toolkit", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
+
         Process.Start(new ProcessStartInfo
         {
             FileName = path,
@@ -58,6 +62,12 @@ public partial class NinjaTraderToolsView : UserControl
             Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
             "NinjaTrader 8",
             "trace");
+
+        if (!Directory.Exists(path))
+        {
+            MessageBox.Show("NinjaTrader 8 trace folder was not found.", "TorveVia Toolkit", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
 
         Process.Start(new ProcessStartInfo
         {
@@ -73,6 +83,12 @@ public partial class NinjaTraderToolsView : UserControl
             "NinjaTrader 8",
             "db",
             "replay");
+
+        if (!Directory.Exists(path))
+        {
+            MessageBox.Show("NinjaTrader 8 replay folder was not found.", "TorveVia Toolkit", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
 
         Process.Start(new ProcessStartInfo
         {
