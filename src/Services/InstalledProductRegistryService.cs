@@ -18,13 +18,13 @@ public sealed class InstalledProductRegistryService
 
     public InstalledProductRegistryService()
     {
-        var appData =
+        var documents =
             Environment.GetFolderPath(
                 Environment.SpecialFolder.MyDocuments);
 
         registryFolder =
             Path.Combine(
-                appData,
+                documents,
                 "TorveViaToolkit",
                 "InstalledProducts");
 

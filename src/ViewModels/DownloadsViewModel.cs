@@ -463,15 +463,15 @@ public sealed class DownloadsViewModel : INotifyPropertyChanged
 
     private void AddGroup(string title, IEnumerable<ProductManifest> products)
     {
-        var sortedProducts = products.ToList();
+        var groupProducts = products.ToList();
 
         // Empty groups are skipped so the list never shows a heading with a count of zero.
-        if (sortedProducts.Count == 0)
+        if (groupProducts.Count == 0)
         {
             return;
         }
 
-        ProductGroups.Add(new ProductGroupViewModel(title, sortedProducts));
+        ProductGroups.Add(new ProductGroupViewModel(title, groupProducts));
     }
 
     private static bool ContainsSearchValue(string value, string search)
