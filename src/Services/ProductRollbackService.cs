@@ -96,7 +96,7 @@ namespace TorveVia.Toolkit.Services
 
         private static void RestorePreviousFiles(InstalledProductRecord record, string previousFilesFolder)
         {
-            foreach (var installedFilePath in record.InstalledFiles.ToList())
+            foreach (var installedFilePath in record.InstalledFiles)
             {
                 var fileName = Path.GetFileName(installedFilePath);
                 var previousFile = Directory.GetFiles(previousFilesFolder, fileName, SearchOption.AllDirectories)

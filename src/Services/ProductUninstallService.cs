@@ -22,9 +22,9 @@ namespace TorveVia.Toolkit.Services
 
             foreach (var file in record.InstalledFiles)
             {
-                if (System.IO.File.Exists(file))
+                if (File.Exists(file))
                 {
-                    System.IO.File.Delete(file);
+                    File.Delete(file);
                     logger.Info($"Deleted installed file -> {file}");
                 }
             }

@@ -187,7 +187,7 @@ public sealed class DownloadsViewModel : INotifyPropertyChanged
         Products.Clear();
 
         var registry = new ProductRegistryService();
-        var products = registry.GetProducts().ToList();
+        var products = registry.GetProducts();
         var installedProducts = installedRegistry.GetInstalledProducts();
         var savedProducts = storageService.LoadProducts();
         var remoteFeed = repositoryService.LoadFeed();
