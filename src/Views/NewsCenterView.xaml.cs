@@ -6,7 +6,7 @@ public partial class NewsCenterView : UserControl
 {
     public NewsCenterView()
     {
-        // Not created by any shown navigation handler.
+        // No navigation handler creates it; the News Center button opens the news page in the browser.
         InitializeComponent();
     }
 }
